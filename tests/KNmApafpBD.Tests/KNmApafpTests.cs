@@ -1,24 +1,16 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Threading;
 using KNmApafpBD;
 using Xunit;
 
 namespace KNmApafpBD.Tests
 {
     /// <summary>Each job of shared/jobs.md through KNmApafp, against the stand-in app server.</summary>
-    public class KNmApafpTests : IClassFixture<ServidorFixture>
+    public class KNmApafpTests : IDisposable
     {
-        readonly ServidorFixture servidor;
+        readonly Servidor servidor = new Servidor();
 
-        public KNmApafpTests(ServidorFixture servidor)
-        {
-            this.servidor = servidor;
-            // Mono's listener loses a connection that it accepts while another session is closing,
-            // so each test lets the sessions of the one before close first; for the same reason the
-            // writer in Tras_una_conexion_caida_reconecta_o_informa stays open to the end.
-            Thread.Sleep(50);
-        }
+        public void Dispose() { servidor.Dispose(); }
 
         static void Escribir(KNmApafp cliente, string proveedor, string delta)
         {
@@ -40,7 +32,7 @@ namespace KNmApafpBD.Tests
         public void Conectar_e_iniciar_sesion()
         {
             KNmApafp cliente = new KNmApafp();
-            cliente.Set_Appserver("localhost:" + servidor.Puerto, ServidorFixture.Servicio);
+            cliente.Set_Appserver("localhost:" + servidor.Puerto, Servidor.Servicio);
             object salida;
             string error;
             Assert.Equal(0, cliente.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
@@ -164,14 +156,14 @@ namespace KNmApafpBD.Tests
         public void Errores_de_inicio_de_sesion()
         {
             KNmApafp cliente = new KNmApafp();
-            cliente.Set_Appserver("localhost:" + servidor.Puerto, ServidorFixture.Servicio);
+            cliente.Set_Appserver("localhost:" + servidor.Puerto, Servidor.Servicio);
             object salida;
             string error;
             Assert.Equal(1, cliente.ProgramLogin(new object[] { "ana", "" }, out salida, out error));
             Assert.Equal("Usuario o clave no válidos", error);
 
             KNmApafp sinServidor = new KNmApafp();
-            sinServidor.Set_Appserver("localhost:" + ServidorFixture.PuertoLibre(), ServidorFixture.Servicio);
+            sinServidor.Set_Appserver("localhost:" + Servidor.PuertoLibre(), Servidor.Servicio);
             Assert.Equal(0, sinServidor.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
             Assert.Equal(0, salida);
             Assert.False(string.IsNullOrEmpty(error));
@@ -210,6 +202,7 @@ namespace KNmApafpBD.Tests
             KNmApafp lector = servidor.Conectar(), generico = servidor.Conectar(), ejecutor = servidor.Conectar();
             servidor.Detener();
             servidor.Iniciar();
+            // The writer stays open to the end, so that no session closes as the reader reconnects.
             KNmApafp escritor = servidor.Conectar();
             Escribir(escritor, "CAIDA", "1;Ana");
 

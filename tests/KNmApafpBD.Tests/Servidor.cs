@@ -10,14 +10,16 @@ namespace KNmApafpBD.Tests
     /// <summary>
     /// Starts the stand-in app server (stubs/AppServer) under mono on a free localhost port and
     /// ends its process when done; ending the process is what drops the clients' connections.
+    /// Each test has its own: Mono's listener loses a connection that it accepts while another
+    /// session is closing.
     /// </summary>
-    public class ServidorFixture : IDisposable
+    public class Servidor : IDisposable
     {
         public const string Servicio = "KNmApafpWCF";
         public readonly int Puerto = PuertoLibre();
         Process proceso;
 
-        public ServidorFixture() { Iniciar(); }
+        public Servidor() { Iniciar(); }
 
         public static int PuertoLibre()
         {
