@@ -152,16 +152,10 @@ namespace KNmApafpBD
             }
             catch (TimeoutException ex)
             {
+                // The server may have applied the delta before the timeout, so it is not sent
+                // again: the channel is rebuilt for the next call and the timeout is reported.
                 InicializaServer();
-                v_retval = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (v_retval == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return v_retval;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception exception)
             {
@@ -710,12 +704,10 @@ namespace KNmApafpBD
             }
             catch (TimeoutException ex)
             {
+                // The server may have run the statement before the timeout, so it is not sent
+                // again: the channel is rebuilt for the next call and the timeout is reported.
                 InicializaServer();
-                object[] p_data_in = (object[])pDataIN;
-                object[] p_data_out2;
-                int resultado = com.EjecutarSQL(p_data_in, out p_data_out2, out pStError);
-                pDataOUT = p_data_out2;
-                return resultado;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception exception)
             {
