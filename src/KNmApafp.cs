@@ -1,7 +1,5 @@
 using System;
-using System.Security.Cryptography;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
 using System.Runtime.InteropServices;
 using KactusDiscovery;
 using KNmApafpBD.ServiceReference;
