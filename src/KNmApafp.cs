@@ -64,7 +64,7 @@ namespace KNmApafpBD
         #region CONSTRUCTORES
         public KNmApafp()
         {
-        } // KNm
+        } // KNmApafp
 
         #endregion CONSTRUCTORES
         #region MÉTODOS DE CONTROL DE CONEXIÓN
@@ -101,9 +101,9 @@ namespace KNmApafpBD
         {
         }
 
-        #endregion Set Appserver
+        #endregion MÉTODOS DE CONTROL DE CONEXIÓN
 
-        #region IMPLEMENTACIÓN INTERFACE IKNmApafp
+        #region IMPLEMENTACIÓN INTERFACE IAppServer
 
         /// <summary>
         /// Each catch order matters. FaultException derives from CommunicationException, so it must
@@ -358,9 +358,9 @@ namespace KNmApafpBD
                 throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
-        #endregion MIDAS
+        #endregion IMPLEMENTACIÓN INTERFACE IAppServer
 
-        #endregion IMPLEMENTACIÓN INTERFACE IKNmApafp
+        #endregion MIDAS
 
         #region MÉTODOS
         #region programLogin
