@@ -165,10 +165,10 @@ namespace KNmApafpBD
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
             // Null becomes "" so the string parameter is always sent.
-            if (CommandText == null) { CommandText = ""; };
+            if (CommandText == null) { CommandText = ""; }
             // DBNull cannot be serialized as a known type, so it is replaced by "" and then
             // wrapped below. Example: DBNull becomes { "" }.
-            if (Params is System.DBNull) { Params = ""; };
+            if (Params is System.DBNull) { Params = ""; }
             object[] A_Params;
             // A scalar Params is wrapped as a one-element array, because the contract expects
             // object[].
@@ -339,7 +339,6 @@ namespace KNmApafpBD
             try
             {
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
-                return;
             }
             catch (FaultException exception)
             {
@@ -371,9 +370,8 @@ namespace KNmApafpBD
                 // The input is stored before the call so that InicializaServer can repeat this
                 // exact login later, even if this attempt fails.
                 g_data_in = p_data_in;
-                object[] p_data_in2 = (object[])p_data_in;
                 object[] p_data_out2;
-                int resultado = com.ProgramLogin(p_data_in2, out p_data_out2, out p_txtError);
+                int resultado = com.ProgramLogin((object[])p_data_in, out p_data_out2, out p_txtError);
                 p_data_out = p_data_out2;
                 return resultado;
             }
@@ -435,7 +433,7 @@ namespace KNmApafpBD
             else
             {
                 p_data_in = (object[])pDataIN;
-            };
+            }
 
             try
             {
@@ -551,7 +549,6 @@ namespace KNmApafpBD
                 object[] p_data_out2;
                 com.BuscarPathProgramaArreglo(p_data_in, pStParams, pStTipUsua, pStCodUsua, out p_data_out2);
                 pDataOUT = p_data_out2;
-                return;
             }
             catch (FaultException exception)
             {
@@ -593,8 +590,7 @@ namespace KNmApafpBD
             {
                 // The input must be an object[]. DBNull is not converted here as it is in Generic.
                 object[] p_data_in = (object[])pDataIN;
-                int resultado = com.GenerarRMT(p_data_in);
-                return resultado;
+                return com.GenerarRMT(p_data_in);
             }
             catch (FaultException exception)
             {
@@ -640,7 +636,6 @@ namespace KNmApafpBD
                 // reported by the general catch.
                 object[] p_data_in = (object[])pDataIN;
                 com.AsignaEmpresa(p_data_in);
-                return;
             }
             catch (FaultException exception)
             {
@@ -692,11 +687,8 @@ namespace KNmApafpBD
                 // Reconnects and runs the statement once more. The statement may already have run
                 // on the server before the connection dropped.
                 InicializaServer();
-                // The cast is repeated because the variable from the try block is out of scope
-                // here.
-                object[] p_data_in = (object[])pDataIN;
                 object[] p_data_out2;
-                int resultado = com.EjecutarSQL(p_data_in, out p_data_out2, out pStError);
+                int resultado = com.EjecutarSQL((object[])pDataIN, out p_data_out2, out pStError);
                 pDataOUT = p_data_out2;
                 return resultado;
             }
