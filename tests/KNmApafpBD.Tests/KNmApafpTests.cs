@@ -5,7 +5,7 @@ using Xunit;
 
 namespace KNmApafpBD.Tests
 {
-    /// <summary>Each job of shared/jobs.md through KNmApafp, against the stand-in app server.</summary>
+    /// <summary>Each call that KNmApafp offers its clients, against the stand-in app server.</summary>
     public class KNmApafpTests : IDisposable
     {
         readonly Servidor servidor = new Servidor();
