@@ -49,7 +49,7 @@ namespace KNmApafpBD
         /// Text shown when a call fails for timeout or communication reasons without a retry, so
         /// the user is told to log in again.
         /// </summary>
-        private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private String MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// Last login input and its outputs, kept only so a reconnect can repeat the login.
@@ -153,7 +153,7 @@ namespace KNmApafpBD
                 // The server may have applied the delta before the timeout, so it is not sent
                 // again: the channel is rebuilt for the next call and the timeout is reported.
                 InicializaServer();
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -246,7 +246,7 @@ namespace KNmApafpBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -272,7 +272,7 @@ namespace KNmApafpBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -297,7 +297,7 @@ namespace KNmApafpBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -322,7 +322,7 @@ namespace KNmApafpBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -350,7 +350,7 @@ namespace KNmApafpBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -450,11 +450,11 @@ namespace KNmApafpBD
             {
                 // Generic never reconnects. A dropped connection is reported with the inactivity
                 // message.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + Message);
+                throw new COMException(exception.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -483,11 +483,11 @@ namespace KNmApafpBD
             {
                 // These calls have no retry. Communication and timeout errors both show the
                 // inactivity message, with the exception type name in front.
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -515,11 +515,11 @@ namespace KNmApafpBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -556,11 +556,11 @@ namespace KNmApafpBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -598,11 +598,11 @@ namespace KNmApafpBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -643,11 +643,11 @@ namespace KNmApafpBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + Message);
+                throw new COMException(exception.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exception)
             {
@@ -697,7 +697,7 @@ namespace KNmApafpBD
                 // The server may have run the statement before the timeout, so it is not sent
                 // again: the channel is rebuilt for the next call and the timeout is reported.
                 InicializaServer();
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exception)
             {
